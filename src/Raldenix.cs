@@ -29,6 +29,7 @@ namespace Talvono
 				qqqq = item.IndexOf('"', 4);
 				cmdLine = item.Remove(0, qqqq+1);
 				cmdLine = cmdLine.Replace("\"",string.Empty).Trim();
+				if(!File.Exists(cmdLine)) continue;
 				OpenFiles(cmdLine);
 				Process();
 				wHTML.Close();

@@ -62,4 +62,14 @@ public class HtmlConverterTests
 		Assert.Contains(Green + "' a comment </span>", html);
 		Assert.Contains("End Sub</span><span style='color: rgb(0,0,0)'> </span><HR>", html);
 	}
+
+	[Fact]
+	public void MissingPathIsSkippedAndTheNextFileIsConverted()
+	{
+		string dir = NewFolder();
+		string good = Path.Combine(dir, "Good.cs");
+		File.WriteAllText(good, "class A { }\n");
+		Run(Path.Combine(dir, "Missing.cs"), good);
+		Assert.True(File.Exists(Path.Combine(dir, "Good.html")));
+	}
 }
