@@ -120,7 +120,7 @@ namespace Talvono
 					if( inComment || inCommentBlock ) cLine.InComment[i] = true;
 					if( i == cLine.Words.GetUpperBound(0)) inComment = false;
 
-					if(!inQuote && cLine.Words[i] == "*" && cLine.Words[i+1] == "/") inCommentBlock = false;
+					if(!inQuote && cLine.Words[i] == "/" && cLine.Words[i-1] == "*") inCommentBlock = false;
 
 					if(!inComment && !inQuote && cLine.Words[i] == "using")
 					{
@@ -208,7 +208,7 @@ namespace Talvono
 				string keywords = "abstract;base;bool;break;byte;case;catch;char;checked;class;const;continue;decimal;default;delegate;"+
 					"do;double;else;enum;event;exdouble;exfloat;explicit;extern;false;finally;fixed;float;for;foreach;get;goto;if;"+
 					"implicit;in;int;interface;internal;is;lock;long;namespace;new;null;object;operator;out;override;private;protected;"+
-					"public;readonly;ref;returnsbyte;sealed;set;short;sizeof;static;string;struct;switch;this;throw;true;try;typeof;"+
+					"public;readonly;ref;return;sbyte;sealed;set;short;sizeof;static;string;struct;switch;this;throw;true;try;typeof;"+
 					"uint;ulong;unchecked;unsafe;ushort;using;virtual;void";
 				foreach(string x in keywords.Split(';')) reserved.Add(x);
 			}

@@ -45,10 +45,15 @@ public class HtmlConverterTests
 			"class A // a < b > c & d\n" +
 			"{\n" +
 			"\tString s;\n" +
+			"\t/* block\n" +
+			"\t   comment */\n" +
+			"\tint F() { return 0; }\n" +
 			"}\n");
 		Assert.Contains(Blue + "class</span>", html);
 		Assert.Contains(Green + "// a &lt; b &gt; c &amp; d </span>", html);
 		Assert.Contains(Purple + "\tString</span>", html);
+		Assert.Contains(Green + "\t   comment */</span>", html);
+		Assert.Contains(Blue + " return</span>", html);
 	}
 
 	[Fact]
