@@ -153,18 +153,19 @@ namespace Talvono
 							cLine.blue[i] = 255;
 						}
 
-						try
-						{
-							string Search;
-							if(word.StartsWith("System."))
-								Search = word;
-							else
-								Search = "System." + word;
+						foreach(string ns in using_list)
+							try
+							{
+								string Search;
+								if(word.StartsWith("System."))
+									Search = word;
+								else
+									Search = ns.Trim(' ', ';') + "." + word;
 
-							Type tmp = System.Type.GetType(Search, true, false);
-							cLine.red[i] = 153; cLine.green[i] = 0; cLine.blue[i] = 204;
-						}
-						catch{}
+								Type tmp = System.Type.GetType(Search, true, false);
+								cLine.red[i] = 153; cLine.green[i] = 0; cLine.blue[i] = 204;
+							}
+							catch{}
 					}
 				}
 

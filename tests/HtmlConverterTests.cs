@@ -42,9 +42,10 @@ public class HtmlConverterTests
 	public void CSharpFileIsColouredAndEscaped()
 	{
 		string html = Convert("Sample.cs",
+			"using System.IO;\n" +
 			"class A // a < b > c & d\n" +
 			"{\n" +
-			"\tString s;\n" +
+			"\tString s; StreamReader r;\n" +
 			"\t/* block\n" +
 			"\t   comment */\n" +
 			"\tint F() { return 0; }\n" +
@@ -52,6 +53,7 @@ public class HtmlConverterTests
 		Assert.Contains(Blue + "class</span>", html);
 		Assert.Contains(Green + "// a &lt; b &gt; c &amp; d </span>", html);
 		Assert.Contains(Purple + "\tString</span>", html);
+		Assert.Contains(Purple + " StreamReader</span>", html);
 		Assert.Contains(Green + "\t   comment */</span>", html);
 		Assert.Contains(Blue + " return</span>", html);
 	}
