@@ -26,10 +26,11 @@ namespace Talvono
 			int qqqq;
 			foreach(string item in args)
 			{
-				qqqq = item.IndexOf('"', 4);
+				qqqq = item.IndexOf('"', Math.Min(4, item.Length));
 				cmdLine = item.Remove(0, qqqq+1);
 				cmdLine = cmdLine.Replace("\"",string.Empty).Trim();
-				if(!File.Exists(cmdLine)) continue;
+				string ext = Path.GetExtension(cmdLine).ToUpper();
+				if(!File.Exists(cmdLine) || (ext != ".CS" && ext != ".VB")) continue;
 				OpenFiles(cmdLine);
 				Process();
 				wHTML.Close();
@@ -50,12 +51,12 @@ namespace Talvono
 
 			if(upper.EndsWith(@".VB"))
 			{
-				outPath = Path.Replace(".vb", ".html").Replace(".VB", ".html");
+				outPath = System.IO.Path.ChangeExtension(Path, ".html");
 				curr = Language.VisualBasic;
 			}
 			else if(upper.EndsWith(@".CS"))
 			{
-				outPath = Path.Replace(".cs", ".html").Replace(".CS", ".html");
+				outPath = System.IO.Path.ChangeExtension(Path, ".html");
 				curr = Language.CSharp;
 			}
 			outPath = outPath.Replace("¤","");
@@ -122,10 +123,10 @@ namespace Talvono
 
 					if(!inQuote && cLine.Words[i] == "/" && cLine.Words[i-1] == "*") inCommentBlock = false;
 
-					if(!inComment && !inQuote && cLine.Words[i] == "using")
+					if(!inComment && !inCommentBlock && !inQuote && cLine.Words[i] == "using")
 					{
 						int temp = 1;
-						while(cLine.Words[i+temp].Trim().Length == 0) ++temp;
+						while(i+temp < cLine.Words.GetUpperBound(0) && cLine.Words[i+temp].Trim().Length == 0) ++temp;
 						using_list.Add(cLine.Words[i+temp]);
 					}
 				}

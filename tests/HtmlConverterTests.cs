@@ -47,15 +47,18 @@ public class HtmlConverterTests
 			"{\n" +
 			"\tString s; StreamReader r;\n" +
 			"\t/* block\n" +
+			"using System.Text;\n" +
 			"\t   comment */\n" +
-			"\tint F() { return 0; }\n" +
-			"}\n");
+			"\tint F() { return 0; } StringBuilder b;\n" +
+			"}\n" +
+			"using\n");
 		Assert.Contains(Blue + "class</span>", html);
 		Assert.Contains(Green + "// a &lt; b &gt; c &amp; d </span>", html);
 		Assert.Contains(Purple + "\tString</span>", html);
 		Assert.Contains(Purple + " StreamReader</span>", html);
 		Assert.Contains(Green + "\t   comment */</span>", html);
 		Assert.Contains(Blue + " return</span>", html);
+		Assert.DoesNotContain(Purple + " StringBuilder", html);
 	}
 
 	[Fact]
@@ -71,12 +74,14 @@ public class HtmlConverterTests
 	}
 
 	[Fact]
-	public void MissingPathIsSkippedAndTheNextFileIsConverted()
+	public void PathsThatCannotBeConvertedAreSkippedAndTheNextFileIsConverted()
 	{
-		string dir = NewFolder();
-		string good = Path.Combine(dir, "Good.cs");
+		string dir = Path.Combine(NewFolder(), "my.cs");
+		Directory.CreateDirectory(dir);
+		string good = Path.Combine(dir, "Good.Cs");
 		File.WriteAllText(good, "class A { }\n");
-		Run(Path.Combine(dir, "Missing.cs"), good);
+		File.WriteAllText(Path.Combine(dir, "Notes.txt"), "");
+		Run(Path.Combine(dir, "Missing.cs"), "x", Path.Combine(dir, "Notes.txt"), good);
 		Assert.True(File.Exists(Path.Combine(dir, "Good.html")));
 	}
 }
