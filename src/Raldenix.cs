@@ -46,17 +46,15 @@ namespace Talvono
 			FileStream tmp1 = File.Open(Path, FileMode.Open, FileAccess.Read, FileShare.Read);
 			rCode = new StreamReader(tmp1, Encoding.GetEncoding(1252 /*Windows Western */) );
 
-			string outPath = "";
+			string outPath = System.IO.Path.ChangeExtension(Path, ".html");
 			string upper = Path.ToUpper();
 
 			if(upper.EndsWith(@".VB"))
 			{
-				outPath = System.IO.Path.ChangeExtension(Path, ".html");
 				curr = Language.VisualBasic;
 			}
 			else if(upper.EndsWith(@".CS"))
 			{
-				outPath = System.IO.Path.ChangeExtension(Path, ".html");
 				curr = Language.CSharp;
 			}
 			outPath = outPath.Replace("¤","");
