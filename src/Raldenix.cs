@@ -23,11 +23,11 @@ namespace Talvono
 			string cmdLine = Environment.CommandLine;
 			Debug.WriteLine(@"Commandline:" + cmdLine);
 
-			int qqqq;
+			int quoteIndex;
 			foreach(string item in args)
 			{
-				qqqq = item.IndexOf('"', Math.Min(4, item.Length));
-				cmdLine = item.Remove(0, qqqq+1);
+				quoteIndex = item.IndexOf('"', Math.Min(4, item.Length));
+				cmdLine = item.Remove(0, quoteIndex+1);
 				cmdLine = cmdLine.Replace("\"",string.Empty).Trim();
 				string ext = Path.GetExtension(cmdLine).ToUpper();
 				if(!File.Exists(cmdLine) || (ext != ".CS" && ext != ".VB")) continue;
