@@ -43,8 +43,7 @@ namespace Talvono
 			if(!File.Exists(Path)) return;
 
 
-			FileStream tmp1 = File.Open(Path, FileMode.Open, FileAccess.Read, FileShare.Read);
-			rCode = new StreamReader(tmp1, Encoding.GetEncoding(1252 /*Windows Western */) );
+			rCode = new StreamReader(File.Open(Path, FileMode.Open, FileAccess.Read, FileShare.Read), Encoding.GetEncoding(1252 /*Windows Western */) );
 
 			string outPath = System.IO.Path.ChangeExtension(Path, ".html");
 			string upper = Path.ToUpper();
@@ -62,8 +61,7 @@ namespace Talvono
 			PopulateReserved();
 
 			File.Delete(outPath);
-			FileStream tmp1w = File.Open(outPath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
-			wHTML = new StreamWriter(tmp1w, Encoding.GetEncoding(1252 /*Windows Western */) );
+			wHTML = new StreamWriter(File.Open(outPath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None), Encoding.GetEncoding(1252 /*Windows Western */) );
 
 		}
 
@@ -161,7 +159,7 @@ namespace Talvono
 								else
 									Search = ns.Trim(' ', ';') + "." + word;
 
-								Type tmp = System.Type.GetType(Search, true, false);
+								System.Type.GetType(Search, true, false);
 								cLine.red[i] = 153; cLine.green[i] = 0; cLine.blue[i] = 204;
 							}
 							catch{}
@@ -224,7 +222,7 @@ namespace Talvono
 			string Q = @"""";
 			public void fromString(string Line)
 			{
-				Line = (char) '\0' + Line + " ";
+				Line = '\0' + Line + " ";
 				Line = Line.Replace(" " ,"\0" + ' ');
 				Line = Line.Replace("'","\0" + '\'');
 				Line = Line.Replace(",","\0" + ',');
